@@ -198,7 +198,7 @@ namespace QuizTrialApplication
 
             Controls.Add(layout);
             Controls.Add(headerPicture);
-            headerPicture.BringToFront();
+            layout.BringToFront();
         }
     }
 
@@ -225,12 +225,21 @@ namespace QuizTrialApplication
             string licenseDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Fenralia-Test-Engine");
             Directory.CreateDirectory(licenseDir);
 
-            using (var trialWarning = new TrialWarningForm())
+            if (!IsLicensed(licenseDir))
             {
-                if (trialWarning.ShowDialog() != DialogResult.OK) return;
+                using (var trialWarning = new TrialWarningForm())
+                {
+                    if (trialWarning.ShowDialog() != DialogResult.OK) return;
+                }
             }
 
             Application.Run(new Form1());
+        }
+
+        internal static bool IsLicensed(string licenseDir)
+        {
+            string path = Path.Combine(licenseDir, "license.dat");
+            return File.Exists(path) && File.ReadAllText(path).Trim() == HashLicense(GetMachineID());
         }
 
         public static string GetMachineID()
@@ -337,7 +346,7 @@ namespace QuizTrialApplication
                 try
                 {
                     var content = new FormUrlEncodedContent(values);
-                    var resp = await client.PostAsync("https://fenralia.com/activate_quiz.php", content);
+                    var resp = await client.PostAsync(Properties.Settings.Default.ActivationUrl, content);
                     string result = await resp.Content.ReadAsStringAsync();
 
                     if (result.Trim() == "AUTH_SUCCESS")
@@ -505,7 +514,7 @@ namespace QuizTrialApplication
     public static class QuizParser
     {
         private static readonly Regex QuestionRegex = new Regex(@"QUESTION\[\*\*(.*?)\*\*\]", RegexOptions.Singleline);
-        private static readonly Regex ImageRegex = new Regex(@"IMAGE\[(.*?)\]", RegexOptions.Singleline);
+        internal static readonly Regex ImageRegex = new Regex(@"IMAGE\[(.*?)\]", RegexOptions.Singleline);
         private static readonly Regex OptionRegex = new Regex(@"OPTION\[([A-Z])\](.*?)\s*(?=OPTION\[[A-Z]\]|ANSWER\[)", RegexOptions.Singleline);
         private static readonly Regex AnswerRegex = new Regex(@"ANSWER\[(.*?)\]", RegexOptions.Singleline);
         private static readonly Regex ExplanationRegex = new Regex(@"EXPLANATION\[\$\$ (.*?)\$\$\]", RegexOptions.Singleline);

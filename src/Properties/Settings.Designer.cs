@@ -12,5 +12,14 @@ namespace QuizTrialApplication.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://fenralia.com/activate_quiz.php")]
+        public string ActivationUrl {
+            get {
+                return ((string)(this["ActivationUrl"]));
+            }
+        }
     }
 }
