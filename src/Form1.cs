@@ -36,7 +36,7 @@ namespace QuizTrialApplication
         internal TestResult _lastResult;
         internal QuizMode _mode;
         internal int _currentIndex, _secondsLeft;
-        private string _userName, _examPath;
+        private string _examPath;
 
         public Form1()
         {
@@ -112,9 +112,8 @@ namespace QuizTrialApplication
                 MessageBox.Show(ex.Message, "Login Failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
-            _userName = txtUser.Text.Trim();
             _examPath = txtExamFile.Text;
-            lblMenuInfo.Text = $"Welcome, {_userName}\n\nExam: {Path.GetFileNameWithoutExtension(_examPath)}\nQuestions: {_allQuestions.Count}";
+            lblMenuInfo.Text = $"Welcome, {txtUser.Text.Trim()}\n\nExam: {Path.GetFileNameWithoutExtension(_examPath)}\nQuestions: {_allQuestions.Count}";
             numCount.Maximum = _allQuestions.Count;
             numCount.Value = _allQuestions.Count;
             ShowScreen(AppScreen.MainMenu);
