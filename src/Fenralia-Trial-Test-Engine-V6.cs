@@ -211,7 +211,8 @@ namespace QuizTrialApplication
             Application.SetCompatibleTextRenderingDefault(false);
 
             // Apply ClearType text smoothing
-            using (Graphics g = new Panel().CreateGraphics())
+            using (Panel panel = new Panel())
+            using (Graphics g = panel.CreateGraphics())
             {
                 g.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
             }
@@ -524,11 +525,10 @@ namespace QuizTrialApplication
         {
             var questions = new List<QuizQuestion>();
             var parts = decryptedText.Split(new[] { "QUESTION[**" }, StringSplitOptions.RemoveEmptyEntries);
-            int idCounter = 1;
             foreach (var part in parts)
             {
                 if (string.IsNullOrWhiteSpace(part)) continue;
-                var q = new QuizQuestion { Id = idCounter++ };
+                var q = new QuizQuestion { Id = questions.Count + 1 };
                 string block = "QUESTION[**" + part;
                 var qMatch = QuestionRegex.Match(block);
                 if (qMatch.Success)

@@ -205,6 +205,7 @@ namespace QuizTrialApplication
             string text = inputText;
             var greekMap = new[]
             {
+                new {Mk="\\leq", Un="≤"}, new {Mk="\\geq", Un="≥"}, new {Mk="\\left", Un=""}, new {Mk="\\right", Un=""},
                 new {Mk="\\alpha", Un="α"}, new {Mk="\\beta", Un="β"}, new {Mk="\\gamma", Un="γ"}, new {Mk="\\delta", Un="δ"}, new {Mk="\\epsilon", Un="ε"},
                 new {Mk="\\pi", Un="π"}, new {Mk="\\sigma", Un="σ"}, new {Mk="\\phi", Un="φ"}, new {Mk="\\mu", Un="μ"}, new {Mk="\\omega", Un="ω"},
                 new {Mk="\\lambda", Un="λ"}, new {Mk="\\theta", Un="θ"}, new {Mk="\\sum", Un="Σ"}, new {Mk="\\prod", Un="Π"}, new {Mk="\\pm", Un="±"},
@@ -221,13 +222,14 @@ namespace QuizTrialApplication
             text = text.Replace("\\frac{", "(");
             text = text.Replace("\\frac", "(");
             text = text.Replace("}{", ")/(");
+            text = Regex.Replace(text, @"\\(?:mathrm|text|textbf|textit)\{([^}]*)\}", "$1");
             text = text.Replace("\\mathrm{", "");
             text = text.Replace("\\text{", "");
             text = text.Replace("\\textbf{", "");
             text = text.Replace("\\textit{", "");
             text = text.Replace("\\(", "").Replace("\\)", "");
             text = text.Replace("\\,", " ").Replace("\\quad", "  ").Replace("\\qquad", "   ").Replace("\\ ", " ");
-            text = text.Replace("\\", "").Replace("}", ")").Replace("{", "(").Replace(")(", "/");
+            text = text.Replace("\\", "").Replace("}", ")").Replace("{", "(");
 
             return text;
         }

@@ -16,6 +16,9 @@ namespace QuizTrialApplication.Tests
                 Assert.Equal(5, form._allQuestions.Count);
                 Assert.Contains("Questions: 5", form.lblMenuInfo.Text);
                 Assert.Equal(5, form.numCount.Maximum);
+                Assert.Equal("What is 7 × 8?", form._allQuestions[1].QuestionText);
+                Assert.Equal("2 and 5 have no divisors but 1 and themselves; 4 = (2)(2) and 9 = (3)(3). Every divisor d of n has d ≤ n, and every prime p ≥ 2.",
+                    form._allQuestions[2].Explanation);
             }
         }
 
