@@ -11,8 +11,8 @@ namespace QuizTrialApplication
         private ushort _si;
         private ushort _x1a2;
         private ushort _i;
-        private ushort _Inter;
-        private ushort[] _cle = new ushort[16];
+        private ushort _inter;
+        private ushort[] _key = new ushort[16];
         private ushort[] _x1a0 = new ushort[8];
         
         public static string DecryptFile(string filePath, string username, string password)
@@ -28,7 +28,7 @@ namespace QuizTrialApplication
             bool first = true;
 
             // Extract clean exam code from filePath (e.g., "2000-17-A-P101B-K2602-026-Part1.txt" -> "2000-17-A-P101B-K2602-026")
-            string se = GetSanitizedExamCode(filePath);
+            string fileCode = GetSanitizedExamCode(filePath);
 
             foreach (string line in lines)
             {
@@ -44,20 +44,20 @@ namespace QuizTrialApplication
 
                     if (parts.Length < 3) throw new FormatException("Invalid header format.");
 
-                    string le = parts[0].Trim();
-                    if (!string.Equals(le, se, StringComparison.OrdinalIgnoreCase))
+                    string headerCode = parts[0].Trim();
+                    if (!string.Equals(headerCode, fileCode, StringComparison.OrdinalIgnoreCase))
                     {
-                        throw new InvalidOperationException($"Exam Access Denied. File code mismatch: Expected {le} but found {se}.");
+                        throw new InvalidOperationException($"Exam Access Denied. File code mismatch: Expected {headerCode} but found {fileCode}.");
                     }
 
                     string rawUsernameInHeader = parts[parts.Length - 2].Trim();
                     string rawPasswordInHeader = parts[parts.Length - 1].Trim();
 
-                    string identifyInHeader = Regex.Replace(rawUsernameInHeader, @"[^\x20-\x7E]", "");
-                    string accessInHeader = Regex.Replace(rawPasswordInHeader, @"[^\x20-\x7E]", "");
+                    string usernameInHeader = Regex.Replace(rawUsernameInHeader, @"[^\x20-\x7E]", "");
+                    string passwordInHeader = Regex.Replace(rawPasswordInHeader, @"[^\x20-\x7E]", "");
 
-                    if (!string.Equals(username.Trim(), identifyInHeader, StringComparison.OrdinalIgnoreCase) ||
-                        !string.Equals(password.Trim(), accessInHeader, StringComparison.Ordinal))
+                    if (!string.Equals(username.Trim(), usernameInHeader, StringComparison.OrdinalIgnoreCase) ||
+                        !string.Equals(password.Trim(), passwordInHeader, StringComparison.Ordinal))
                     {
                         throw new UnauthorizedAccessException("Invalid username or password.");
                     }
@@ -82,70 +82,70 @@ namespace QuizTrialApplication
         {
             ushort a = (ushort)((_x1a2 + _i) & 0xFFFF);
             ushort b = _x1a0[_i];
-            ushort num1_1 = 346;
-            ushort num2_1 = 20021;
+            ushort highWord = 346;
+            ushort multiplier = 20021;
 
             ushort temp = b; b = _si; _si = temp;
             temp = b; b = a; a = temp;
 
-            if (b != 0) b = (ushort)((b * num2_1) & 0xFFFF);
-            temp = b; b = num1_1; num1_1 = temp;
+            if (b != 0) b = (ushort)((b * multiplier) & 0xFFFF);
+            temp = b; b = highWord; highWord = temp;
 
             if (b != 0)
             {
                 b = (ushort)((b * _si) & 0xFFFF);
-                num1_1 = (ushort)((b + num1_1) & 0xFFFF);
+                highWord = (ushort)((b + highWord) & 0xFFFF);
             }
 
             temp = b; b = _si; _si = temp;
-            b = (ushort)((b * num2_1) & 0xFFFF);
-            a = (ushort)((num1_1 + a) & 0xFFFF);
+            b = (ushort)((b * multiplier) & 0xFFFF);
+            a = (ushort)((highWord + a) & 0xFFFF);
             b = (ushort)((b + 1) & 0xFFFF);
 
             _x1a2 = a;
             _x1a0[_i] = b;
-            _Inter = (ushort)(_Inter ^ (ushort)(b ^ a));
+            _inter = (ushort)(_inter ^ (ushort)(b ^ a));
             _i = (ushort)((_i + 1) & 0xFFFF);
         }
 
         private void Assemble()
         {
-            _Inter = 0;
-            _x1a0[0] = (ushort)(_cle[0] * 256 + _cle[1]);
+            _inter = 0;
+            _x1a0[0] = (ushort)(_key[0] * 256 + _key[1]);
             Code();
-            _x1a0[1] = (ushort)(_x1a0[0] ^ (_cle[2] * 256 + _cle[3]));
+            _x1a0[1] = (ushort)(_x1a0[0] ^ (_key[2] * 256 + _key[3]));
             Code();
-            _x1a0[2] = (ushort)(_x1a0[1] ^ (_cle[4] * 256 + _cle[5]));
+            _x1a0[2] = (ushort)(_x1a0[1] ^ (_key[4] * 256 + _key[5]));
             Code();
-            _x1a0[3] = (ushort)(_x1a0[2] ^ (_cle[6] * 256 + _cle[7]));
+            _x1a0[3] = (ushort)(_x1a0[2] ^ (_key[6] * 256 + _key[7]));
             Code();
-            _x1a0[4] = (ushort)(_x1a0[3] ^ (_cle[8] * 256 + _cle[9]));
+            _x1a0[4] = (ushort)(_x1a0[3] ^ (_key[8] * 256 + _key[9]));
             Code();
-            _x1a0[5] = (ushort)(_x1a0[4] ^ (_cle[10] * 256 + _cle[11]));
+            _x1a0[5] = (ushort)(_x1a0[4] ^ (_key[10] * 256 + _key[11]));
             Code();
-            _x1a0[6] = (ushort)(_x1a0[5] ^ (_cle[12] * 256 + _cle[13]));
+            _x1a0[6] = (ushort)(_x1a0[5] ^ (_key[12] * 256 + _key[13]));
             Code();
-            _x1a0[7] = (ushort)(_x1a0[6] ^ (_cle[14] * 256 + _cle[15]));
+            _x1a0[7] = (ushort)(_x1a0[6] ^ (_key[14] * 256 + _key[15]));
             Code();
             _i = 0;
         }
 
-        public string Decrypt(string str_Input, string str_encKey)
+        public string Decrypt(string input, string encryptionKey)
         {
             _si = 0; _x1a2 = 0; _i = 0;
-            Array.Clear(_cle, 0, _cle.Length);
+            Array.Clear(_key, 0, _key.Length);
 
-            int key_len = Math.Min(str_encKey.Length, 16);
-            for (int i = 0; i < key_len; i++) _cle[i] = (ushort)str_encKey[i];
+            int keyLength = Math.Min(encryptionKey.Length, 16);
+            for (int i = 0; i < keyLength; i++) _key[i] = (ushort)encryptionKey[i];
 
             List<byte> result = new List<byte>();
-            int input_len = str_Input.Length;
+            int inputLength = input.Length;
 
-            for (int pos = 0; pos < input_len; pos += 2)
+            for (int pos = 0; pos < inputLength; pos += 2)
             {
-                if (pos + 1 >= input_len) break;
-                int val1 = str_Input[pos] - 97;
-                int val2 = str_Input[pos + 1] - 97;
+                if (pos + 1 >= inputLength) break;
+                int val1 = input[pos] - 97;
+                int val2 = input[pos + 1] - 97;
 
                 if (val1 < 0 || val1 > 15 || val2 < 0 || val2 > 15)
                 {
@@ -153,16 +153,16 @@ namespace QuizTrialApplication
                     continue;
                 }
 
-                byte byte_val = (byte)((val1 << 4) + val2);
+                byte encryptedByte = (byte)((val1 << 4) + val2);
                 Assemble();
 
-                ushort high = (ushort)(_Inter / 256);
-                ushort low = (ushort)(_Inter % 256);
-                ushort img = (ushort)(high ^ low);
-                byte final_byte = (byte)(byte_val ^ img);
+                ushort high = (ushort)(_inter / 256);
+                ushort low = (ushort)(_inter % 256);
+                ushort mask = (ushort)(high ^ low);
+                byte decryptedByte = (byte)(encryptedByte ^ mask);
 
-                for (int idx = 0; idx < _cle.Length; idx++) _cle[idx] ^= final_byte;
-                result.Add(final_byte);
+                for (int idx = 0; idx < _key.Length; idx++) _key[idx] ^= decryptedByte;
+                result.Add(decryptedByte);
             }
 
             return ConvertBasicLatexWithImageProtection(Encoding.UTF8.GetString(result.ToArray()));
@@ -173,7 +173,7 @@ namespace QuizTrialApplication
             List<string> imgs = new List<string>();
             string textToConvert = inputText;
             int imgCount = 0;
-            string wmPrefix = "___IMAGEMARKER_";
+            string markerPrefix = "___IMAGEMARKER_";
 
             int startIdx = textToConvert.IndexOf("IMAGE[");
             while (startIdx != -1)
@@ -182,10 +182,10 @@ namespace QuizTrialApplication
                 if (endIdx == -1) break;
 
                 string imgTag = textToConvert.Substring(startIdx, endIdx - startIdx + 1);
-                string wmStr = wmPrefix + imgCount++ + "___";
+                string marker = markerPrefix + imgCount++ + "___";
                 imgs.Add(imgTag);
 
-                textToConvert = textToConvert.Remove(startIdx, imgTag.Length).Insert(startIdx, wmStr);
+                textToConvert = textToConvert.Remove(startIdx, imgTag.Length).Insert(startIdx, marker);
                 startIdx = textToConvert.IndexOf("IMAGE[");
             }
 
@@ -193,8 +193,8 @@ namespace QuizTrialApplication
 
             for (int i = 0; i < imgs.Count; i++)
             {
-                string wmStr = wmPrefix + i + "___";
-                processed = processed.Replace(wmStr, imgs[i]);
+                string marker = markerPrefix + i + "___";
+                processed = processed.Replace(marker, imgs[i]);
             }
 
             return processed;
@@ -203,7 +203,7 @@ namespace QuizTrialApplication
         private static string ConvertBasicLatex(string inputText)
         {
             string text = inputText;
-            var greekMap = new[]
+            var symbolMap = new[]
             {
                 new {Mk="\\leq", Un="≤"}, new {Mk="\\geq", Un="≥"}, new {Mk="\\left", Un=""}, new {Mk="\\right", Un=""},
                 new {Mk="\\alpha", Un="α"}, new {Mk="\\beta", Un="β"}, new {Mk="\\gamma", Un="γ"}, new {Mk="\\delta", Un="δ"}, new {Mk="\\epsilon", Un="ε"},
@@ -216,7 +216,7 @@ namespace QuizTrialApplication
                 new {Mk="\\degree", Un="°"}, new {Mk="\\deg", Un="°"}
             };
 
-            foreach (var m in greekMap) text = text.Replace(m.Mk, m.Un);
+            foreach (var m in symbolMap) text = text.Replace(m.Mk, m.Un);
 
             text = text.Replace("\\sqrt{", "√(");
             text = text.Replace("\\frac{", "(");

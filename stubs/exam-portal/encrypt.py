@@ -17,23 +17,23 @@ class Cipher:
 
     def __init__(self, key):
         self.si = self.x1a2 = self.i = self.inter = 0
-        self.cle = [ord(c) for c in key[:16]] + [0] * (16 - len(key[:16]))
+        self.key = [ord(c) for c in key[:16]] + [0] * (16 - len(key[:16]))
         self.x1a0 = [0] * 8
 
     def code(self):
         a, b = (self.x1a2 + self.i) & M, self.x1a0[self.i]
-        n1, n2 = 346, 20021
+        high_word, multiplier = 346, 20021
         b, self.si = self.si, b
         b, a = a, b
         if b:
-            b = (b * n2) & M
-        b, n1 = n1, b
+            b = (b * multiplier) & M
+        b, high_word = high_word, b
         if b:
             b = (b * self.si) & M
-            n1 = (b + n1) & M
+            high_word = (b + high_word) & M
         b, self.si = self.si, b
-        b = (b * n2) & M
-        a = (n1 + a) & M
+        b = (b * multiplier) & M
+        a = (high_word + a) & M
         b = (b + 1) & M
         self.x1a2, self.x1a0[self.i] = a, b
         self.inter ^= b ^ a
@@ -41,10 +41,10 @@ class Cipher:
 
     def assemble(self):
         self.inter = 0
-        self.x1a0[0] = (self.cle[0] * 256 + self.cle[1]) & M
+        self.x1a0[0] = (self.key[0] * 256 + self.key[1]) & M
         self.code()
         for k in range(1, 8):
-            self.x1a0[k] = (self.x1a0[k - 1] ^ (self.cle[2 * k] * 256 + self.cle[2 * k + 1])) & M
+            self.x1a0[k] = (self.x1a0[k - 1] ^ (self.key[2 * k] * 256 + self.key[2 * k + 1])) & M
             self.code()
         self.i = 0
 
@@ -53,7 +53,7 @@ class Cipher:
         for plain in text.encode('utf-8'):
             self.assemble()
             out.append(plain ^ ((self.inter >> 8) ^ (self.inter & 0xFF)))
-            self.cle = [c ^ plain for c in self.cle]
+            self.key = [c ^ plain for c in self.key]
         return ''.join(chr(97 + (b >> 4)) + chr(97 + (b & 15)) for b in out)
 
 
