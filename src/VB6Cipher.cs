@@ -104,7 +104,7 @@ namespace QuizTrialApplication
 
             _x1a2 = a;
             _x1a0[_i] = b;
-            _inter = (ushort)(_inter ^ (ushort)(b ^ a));
+            _inter = (ushort)(_inter ^ (b ^ a));
             _i = (ushort)((_i + 1) & 0xFFFF);
         }
 
@@ -135,8 +135,8 @@ namespace QuizTrialApplication
             _si = 0; _x1a2 = 0; _i = 0;
             Array.Clear(_key, 0, _key.Length);
 
-            int keyLength = Math.Min(encryptionKey.Length, 16);
-            for (int i = 0; i < keyLength; i++) _key[i] = (ushort)encryptionKey[i];
+            int keyLength = Math.Min(encryptionKey.Length, _key.Length);
+            for (int i = 0; i < keyLength; i++) _key[i] = encryptionKey[i];
 
             List<byte> result = new List<byte>();
             int inputLength = input.Length;
@@ -168,10 +168,9 @@ namespace QuizTrialApplication
             return ConvertBasicLatexWithImageProtection(Encoding.UTF8.GetString(result.ToArray()));
         }
 
-        private static string ConvertBasicLatexWithImageProtection(string inputText)
+        private static string ConvertBasicLatexWithImageProtection(string textToConvert)
         {
             List<string> imgs = new List<string>();
-            string textToConvert = inputText;
             int imgCount = 0;
             string markerPrefix = "___IMAGEMARKER_";
 
@@ -200,9 +199,8 @@ namespace QuizTrialApplication
             return processed;
         }
 
-        private static string ConvertBasicLatex(string inputText)
+        private static string ConvertBasicLatex(string text)
         {
-            string text = inputText;
             var symbolMap = new[]
             {
                 new {Mk="\\leq", Un="≤"}, new {Mk="\\geq", Un="≥"}, new {Mk="\\left", Un=""}, new {Mk="\\right", Un=""},
