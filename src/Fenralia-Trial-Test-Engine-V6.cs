@@ -382,8 +382,8 @@ namespace QuizTrialApplication
             FormBorderStyle = FormBorderStyle.None;
             StartPosition = FormStartPosition.CenterScreen;
 
-            // 1. Get the size from the image resource
-            this.Size = QuizTrialApplication.Properties.Resources.ke_splash.Size;
+            // Get the size from the image resource
+            this.Size = Properties.Resources.ke_splash.Size;
 
             this.BackgroundImage = Properties.Resources.ke_splash;
             this.BackgroundImageLayout = ImageLayout.Stretch;
@@ -451,7 +451,7 @@ namespace QuizTrialApplication
                 FlatStyle = FlatStyle.Flat
             };
             okBtn.FlatAppearance.BorderSize = 0;
-            okBtn.Left = (900 - okBtn.Width) / 2;
+            okBtn.Left = (Width - okBtn.Width) / 2;
             okBtn.Top = 435;
             
             this.Controls.Add(okBtn);
