@@ -451,7 +451,7 @@ namespace QuizTrialApplication
                 FlatStyle = FlatStyle.Flat
             };
             okBtn.FlatAppearance.BorderSize = 0;
-            okBtn.Left = (Width - okBtn.Width) / 2;
+            okBtn.Left = (900 - okBtn.Width) / 2;
             okBtn.Top = 435;
             
             this.Controls.Add(okBtn);
